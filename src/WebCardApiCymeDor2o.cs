@@ -438,8 +438,8 @@ namespace ZenriVel
             Cymedor2oConfig config = new Cymedor2oConfig();
             cardNumber = "";
             phoneNumber = "";
-            // Only the track delimiters are stripped for type 5. The input must be non-empty, and
-            // this code runs outside the try.
+            // Only the track delimiters are stripped for type 5, and the rest is the card number.
+            // The input must be non-empty, and this code runs outside the try.
             if (inType == "5")    //5->条码
             {
                 if (inPara.Substring(0, 1) == ";")
@@ -450,6 +450,7 @@ namespace ZenriVel
                 {
                     inPara = inPara.Substring(0, inPara.Length - 1);
                 }
+                cardNumber = inPara;
             }
             else if (inType == "2")
             {
