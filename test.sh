@@ -16,6 +16,7 @@ cat "$log"
 url=$(sed -n 's/.*listening on \([^ ]*\).*/\1/p' "$log")
 [ -n "$url" ] || { kill "$pid" 2>/dev/null; echo "the service did not start" >&2; exit 1; }
 
+dotnet build "$root/tests/PointRecordProbe" -nologo -v q
 SERVICE_URL="$url" dotnet test "$root/tests" -nologo 2>&1 | tee "$root/.run/test.out"
 status=${PIPESTATUS[0]}
 kill "$pid"

@@ -131,6 +131,25 @@ public class PlatformTests
     }
 
     [Fact]
+    public void MemberPointRecord_counts_the_point_records_of_a_card_and_bill()
+    {
+        string saleNo = DateTime.Today.ToString("yyyyMMdd") + Unique("", 6);
+        Assert.Equal("0", PointRecords(saleNo));
+        First("MemberPointAdd", new { channel = "cymedor2o", cardNo = Card, integral = "1", tradeNo = saleNo });
+        Assert.Equal("1", PointRecords(saleNo));
+    }
+
+    // MemberPointRecord has no web method: tests/PointRecordProbe calls it under Mono.
+    static string PointRecords(string saleNo)
+    {
+        string probe = Path.Combine(AppContext.BaseDirectory, "../../../PointRecordProbe/bin/PointRecordProbe.exe");
+        using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", new[] { probe, Card, saleNo }) { RedirectStandardOutput = true });
+        string count = process.StandardOutput.ReadToEnd().Trim();
+        process.WaitForExit();
+        return count;
+    }
+
+    [Fact]
     public void Member_lookup_rules_of_inType_and_card_length()
     {
         // inType 5: track characters stripped, the last 7 dropped, 15 characters: cardNumber
