@@ -22,7 +22,7 @@ trap stop INT TERM EXIT
 
 dotnet "$root/stubs/bin/Stubs.dll" "$root/src/Web.config" > "$run/stubs.log" 2>&1 &
 pids+=($!)
-MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$((PORT + 1)) > "$run/fastcgi.log" 2>&1 &
+fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$((PORT + 1)) > "$run/fastcgi.log" 2>&1 &
 pids+=($!)
 cat > "$run/nginx.conf" <<CONF
 worker_processes 1;
