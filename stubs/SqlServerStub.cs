@@ -280,7 +280,8 @@ class SqlServerStub
         throw new SqlError("Could not find stored procedure '" + call.Groups[1].Value + "' taking " + a.Count + " arguments.");
     }
 
-    // Literals separated by commas: 'text' (with ''), numbers, NULL; a minus negates the literal.
+    // Literals separated by commas: 'text' (with ''), numbers, NULL; a minus negates a number and
+    // is refused before text, as SQL Server does.
     static List<object> Arguments(string text)
     {
         var values = new List<object>();
@@ -291,6 +292,8 @@ class SqlServerStub
                 throw new SqlError("Incorrect syntax near '" + text.Substring(at).Trim() + "'.");
             object value = match.Groups[2].Success ? match.Groups[2].Value.Replace("''", "'")
                 : match.Groups[3].Success ? null : decimal.Parse(match.Groups[4].Value, CultureInfo.InvariantCulture);
+            if (match.Groups[1].Success && match.Groups[2].Success)
+                throw new SqlError("Operand data type varchar is invalid for minus operator.");
             values.Add(match.Groups[1].Success && value != null ? -Number(value) : value);
             at = match.Index + match.Length;
         }
