@@ -749,8 +749,8 @@ namespace ZenriVel
         {
             if (string.IsNullOrEmpty(value))
             {
-                // Null or empty input is returned unchanged rather than turned into NULL.
-                return value;
+                // Null or empty input goes as NULL, so the argument is never left empty.
+                return "NULL";
             }
             decimal number;
             // Only a leading sign, one decimal point and surrounding blanks are accepted, and

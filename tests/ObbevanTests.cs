@@ -111,6 +111,10 @@ public class ObbevanTests
         Assert.Empty(Coupon("Q001").AsObject());
         Assert.Equal("0", (string)First("CouponVerification", new { channel = "obbevan", itemList = new[] { Item("1") } })["code"]);
         Assert.Equal("Q001", (string)Coupon("Q001")["couponNo"]);
+        // An empty correction flag goes as NULL: a plain redemption.
+        Assert.Equal("0", (string)First("CouponVerification", new { channel = "obbevan", itemList = new[] { Item("") } })["code"]);
+        Assert.Empty(Coupon("Q001").AsObject());
+        First("CouponVerification", new { channel = "obbevan", itemList = new[] { Item("1") } });
     }
 
     [Fact]
