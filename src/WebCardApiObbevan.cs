@@ -78,9 +78,9 @@ namespace ZenriVel
         /// <param name="correctFlag">是否冲正</param>
         public string MemberPointReduce(string cardNo, string userType, string storeId, string Integral, string tradeNo, string operUser, string posNo, string cardBillNo,string correctFlag)
         {
-            // The reduction is the same call as MemberPointAdd with a minus before the points, so
+            // The reduction is the same call as MemberPointAdd with the points negated, so
             // Integral 100 is stored as -100.
-            string sql = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(userType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','7',-" + SqlNumber(Integral) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correctFlag);
+            string sql = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(userType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','7'," + SqlNegative(Integral) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correctFlag);
             List<string> listCmd = new List<string>();
             listCmd.Add(sql);
             Global.log4.Debug("[会员减积分]SQL命令:" + sql);
@@ -204,13 +204,13 @@ namespace ZenriVel
                     // built.
                     if (sCardBillNo.Length > 1 && sCorrect.Length > 0)
                     {
-                        // For a refund the amount is prefixed with a minus, so an operAmt of 20 is
-                        // recorded as -20 under operation kind '8'.
-                        sSql = " psal_save_checkpay_webservice  '4','" + SqlText(sCardNo) + "','" + SqlText(sTradeNo) + "','" + SqlText(sStoreID) + "','8',-" + SqlNumber(sOperAmt) + ",'" + SqlText(sOperUser) + "','" + SqlText(sCardBillNo) + "'," + SqlNumber(sCorrect);
+                        // For a refund the amount is negated, so an operAmt of 20 is recorded as
+                        // -20 under operation kind '8'.
+                        sSql = " psal_save_checkpay_webservice  '4','" + SqlText(sCardNo) + "','" + SqlText(sTradeNo) + "','" + SqlText(sStoreID) + "','8'," + SqlNegative(sOperAmt) + ",'" + SqlText(sOperUser) + "','" + SqlText(sCardBillNo) + "'," + SqlNumber(sCorrect);
                     }
                     else
                     {
-                        sSql = " pandroid_card_oper_reco  '" + SqlText(sCardNo) + "','" + SqlText(sTradeNo) + "','" + SqlText(sStoreID) + "','8',-1,-'" + SqlText(sOperAmt) + "','" + SqlText(sOperUser) + "'";
+                        sSql = " pandroid_card_oper_reco  '" + SqlText(sCardNo) + "','" + SqlText(sTradeNo) + "','" + SqlText(sStoreID) + "','8',-1," + SqlNegative(sOperAmt) + ",'" + SqlText(sOperUser) + "'";
                     }
                     
                     listCmd.Add(sSql);
@@ -763,6 +763,17 @@ namespace ZenriVel
                 return value.Trim();
             }
             return "NULL";
+        }
+
+        /// <summary>
+        /// SQL数值取反,非数值时使用NULL
+        /// </summary>
+        private static string SqlNegative(string value)
+        {
+            // The sign is turned on the number, not by a minus before its text, so "20" is sent
+            // as -20 and "-20" as 20.
+            string number = SqlNumber(value);
+            return number == "NULL" ? number : (-decimal.Parse(number, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
         }
 
     }
