@@ -383,6 +383,7 @@ namespace ZenriVel
                 DBOperation db = new DBOperation();
                 Global.log4.Debug("[会员卡记录流水号]调用参数:" + sSql);
                 sRes = db.GetMultiColumnRecord(sSql);
+                db.Dispose();
                 Global.log4.Debug("[会员卡记录流水号]调用返回结果:" + MyUtil.UnicodeToGB(sRes));
                 JArray jarrResult = new JArray();
                 JObject jResult = JObject.Parse(sRes);
@@ -414,6 +415,7 @@ namespace ZenriVel
                 DBOperation db = new DBOperation();
                 Global.log4.Debug("[当天消费金额]调用参数:" + sSql);
                 sRes = db.GetMultiColumnRecord(sSql);
+                db.Dispose();
                 Global.log4.Debug("[当天消费金额]调用返回结果:" + MyUtil.UnicodeToGB(sRes));
                 JArray jarrResult = new JArray();
                 JObject jResult = JObject.Parse(sRes);
@@ -446,6 +448,7 @@ namespace ZenriVel
                 DBOperation db = new DBOperation();
                 Global.log4.Debug("[查询券信息]调用参数:" + sSql);
                 sRes = db.GetMultiColumnRecord(sSql);
+                db.Dispose();
                 Global.log4.Debug("[查询券信息]调用返回结果:" + MyUtil.UnicodeToGB(sRes));
                 // Unlike the other queries, the raw result string is passed straight through
                 // instead of being parsed into a JObject and wrapped in a JArray.
