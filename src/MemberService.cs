@@ -759,7 +759,7 @@ namespace ZenriVel
                 if (string.Compare(channel, "obbevan", true) == 0)
                 {
                     WebCardApiObbevan oWebCardApiObbevan = new WebCardApiObbevan();
-                    sOut = oWebCardApiObbevan.MemberStorePay(itemList);
+                    sOut = oWebCardApiObbevan.MemberStoreRefund(itemList);
                     Global.log4.Debug("[会员储值充值]调用返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "")));
                 }
                 else if (string.Compare(channel, "cymeDor2O", true) == 0)

@@ -68,10 +68,10 @@ public class ObbevanTests
     }
 
     [Fact]
-    public void MemberStoreRecharge_tops_up_through_the_payment_statement()
+    public void MemberStoreRecharge_tops_up_stored_value()
     {
         decimal before = Stored();
-        var answer = First("MemberStoreRecharge", new { channel = "obbevan", itemList = new[] { new { cardNo = Card, operAmt = "-50", tradeNo = "R1", storeId = "001", operUser = "9001" } } });
+        var answer = First("MemberStoreRecharge", new { channel = "obbevan", itemList = new[] { new { cardNo = Card, operAmt = "50", tradeNo = "R1", storeId = "001", operUser = "9001" } } });
         Assert.Equal("0", (string)answer["code"]);
         Assert.Equal(before + 50, Stored());
     }
