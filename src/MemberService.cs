@@ -107,7 +107,7 @@ namespace ZenriVel
                     channel = "obbevan";
                 }
                 //不存在inType 错误返回
-                if (inType.Equals("") && !channel.Equals("obbevan"))
+                if (inType.Equals("") && string.Compare(channel, "obbevan", true) != 0)
                 {
                     sOut = MyUtil.GetErrorStr("-1", "参数错误，inType(参数类型)不允许为空。 ");
                     return;
@@ -536,7 +536,7 @@ namespace ZenriVel
                     channel = "obbevan";
                 }
                 //不存在inType 错误返回
-                if (inType.Equals("") && !channel.Equals("obbevan"))
+                if (inType.Equals("") && string.Compare(channel, "obbevan", true) != 0)
                 {
                     sOut = MyUtil.GetErrorStr("-1", "参数错误，inType(参数类型)不允许为空。 ");
                     return;
