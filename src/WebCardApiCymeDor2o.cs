@@ -736,11 +736,11 @@ namespace ZenriVel
                     // with inner code "-1", so callers must check the inner code.
                     if (jStr1["data"].ToString().CompareTo("SUCCESS") == 0)
                     {
-                        JObject jsonXinyongriqi = new JObject();
+                        JObject jResult = new JObject();
                         JArray _returnJsonArray = new JArray();
-                        jsonXinyongriqi.Add("code", "0");
-                        jsonXinyongriqi.Add("message", "");
-                        _returnJsonArray.Add(jsonXinyongriqi);
+                        jResult.Add("code", "0");
+                        jResult.Add("message", "");
+                        _returnJsonArray.Add(jResult);
 
                         //登录日志
                         Global.log4.Debug("[会员储值消费]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray).Replace("\n", "").Replace("\r", ""));
@@ -749,10 +749,10 @@ namespace ZenriVel
                     else
                     {
                         JArray _returnJsonArray = new JArray();
-                        JObject jsonXinyongriqi = new JObject();
-                        jsonXinyongriqi.Add("code", "-1");
-                        jsonXinyongriqi.Add("message", jStr1["data"].ToString());
-                        _returnJsonArray.Add(jsonXinyongriqi);
+                        JObject jResult = new JObject();
+                        jResult.Add("code", "-1");
+                        jResult.Add("message", jStr1["data"].ToString());
+                        _returnJsonArray.Add(jResult);
 
                         //登录日志
                         Global.log4.Error("[会员储值消费]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray).Replace("\n", "").Replace("\r", ""));
@@ -879,11 +879,11 @@ namespace ZenriVel
 
                     if (jStr1["data"].ToString().CompareTo("SUCCESS") == 0)
                     {
-                        JObject jsonXinyongriqi = new JObject();
+                        JObject jResult = new JObject();
                         JArray _returnJsonArray = new JArray();
-                        jsonXinyongriqi.Add("code", "0");
-                        jsonXinyongriqi.Add("message", "");
-                        _returnJsonArray.Add(jsonXinyongriqi);
+                        jResult.Add("code", "0");
+                        jResult.Add("message", "");
+                        _returnJsonArray.Add(jResult);
 
                         Global.log4.Debug("[会员储值退款]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
                         return MyUtil.SetResultJoson("0", "OK", _returnJsonArray);
@@ -891,10 +891,10 @@ namespace ZenriVel
                     else
                     {
                         JArray _returnJsonArray = new JArray();
-                        JObject jsonXinyongriqi = new JObject();
-                        jsonXinyongriqi.Add("code", "-1");
-                        jsonXinyongriqi.Add("message", jStr1["data"].ToString());
-                        _returnJsonArray.Add(jsonXinyongriqi);
+                        JObject jResult = new JObject();
+                        jResult.Add("code", "-1");
+                        jResult.Add("message", jStr1["data"].ToString());
+                        _returnJsonArray.Add(jResult);
 
                         Global.log4.Error("[会员储值退款]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
                         return MyUtil.SetResultJoson("0", "", _returnJsonArray);
@@ -1034,11 +1034,11 @@ namespace ZenriVel
                     //充值撤销：平台记录已冲正但返回(500)系统故障时，按成功处理
                     if (correctFlag != "0" && rtnStr.IndexOf("(500) 内部服务器错误") > 0 && jStr1["code"].ToString().CompareTo("-1") == 0)
                     {
-                        JObject jsonXinyongriqi =new JObject();
+                        JObject jResult =new JObject();
                         JArray _returnJsonArray = new JArray();
-                        jsonXinyongriqi.Add("code", "0");
-                        jsonXinyongriqi.Add("message", "");
-                        _returnJsonArray.Add(jsonXinyongriqi);
+                        jResult.Add("code", "0");
+                        jResult.Add("message", "");
+                        _returnJsonArray.Add(jResult);
                         //登录日志
                         Global.log4.Debug(logstr +"--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
                         return MyUtil.UnicodeToGB(MyUtil.SetResultJoson("0", "OK", _returnJsonArray));
@@ -1047,11 +1047,11 @@ namespace ZenriVel
                     else if (correctFlag != "0" && jStr1["code"].ToString().CompareTo("210500") == 0)
                     {
                         
-                        JObject jsonXinyongriqi = new JObject();
+                        JObject jResult = new JObject();
                         JArray _returnJsonArray = new JArray();
-                        jsonXinyongriqi.Add("code", "0");
-                        jsonXinyongriqi.Add("message", "");
-                        _returnJsonArray.Add(jsonXinyongriqi);
+                        jResult.Add("code", "0");
+                        jResult.Add("message", "");
+                        _returnJsonArray.Add(jResult);
                         //登录日志
                         Global.log4.Debug(logstr + "--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
                         return MyUtil.UnicodeToGB(MyUtil.SetResultJoson("0", "OK", _returnJsonArray));
@@ -1074,11 +1074,11 @@ namespace ZenriVel
                 }
                 else
                 {
-                        JObject jsonXinyongriqi = new JObject();
+                        JObject jResult = new JObject();
                         JArray _returnJsonArray = new JArray();
-                        jsonXinyongriqi.Add("code", "0");
-                        jsonXinyongriqi.Add("message", "");
-                        _returnJsonArray.Add(jsonXinyongriqi);
+                        jResult.Add("code", "0");
+                        jResult.Add("message", "");
+                        _returnJsonArray.Add(jResult);
                         return MyUtil.UnicodeToGB(MyUtil.SetResultJoson("0", "OK", _returnJsonArray));
                 }
             }
@@ -1278,11 +1278,11 @@ namespace ZenriVel
                 // to build the "-1" message.
                 if (myJson["status"].ToString().ToLower().Equals("true"))
                 {
-                    JObject jsonXinyongriqi = new JObject();
+                    JObject jResult = new JObject();
                     JArray _returnJsonArray = new JArray();
-                    jsonXinyongriqi.Add("code", "0");
-                    jsonXinyongriqi.Add("message", "");
-                    _returnJsonArray.Add(jsonXinyongriqi);
+                    jResult.Add("code", "0");
+                    jResult.Add("message", "");
+                    _returnJsonArray.Add(jResult);
 
                     //登录日志
                     Global.log4.Debug("[券核销]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
@@ -1291,11 +1291,11 @@ namespace ZenriVel
                 else
                 {
                     JArray _returnJsonArray = new JArray();
-                    JObject jsonXinyongriqi = new JObject();
-                    jsonXinyongriqi.Add("code", "-1");
-                    jsonXinyongriqi.Add("message", myJson["loserReason"].ToString());
+                    JObject jResult = new JObject();
+                    jResult.Add("code", "-1");
+                    jResult.Add("message", myJson["loserReason"].ToString());
              
-                    _returnJsonArray.Add(jsonXinyongriqi);
+                    _returnJsonArray.Add(jResult);
                     //登录日志
                     Global.log4.Error("[券核销]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
                     return MyUtil.SetResultJoson("0", "", _returnJsonArray);
