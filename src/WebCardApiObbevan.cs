@@ -575,7 +575,7 @@ namespace ZenriVel
         /// </summary>
         public string CheckPayVerification(string sparams)
         {
-            string wechat, cardNo, tradeNo, storeId, sSql, operUser, correct, cardBillNo, strRes,operAmt,operKind,operIncr;
+            string payType, cardNo, tradeNo, storeId, sSql, operUser, correct, cardBillNo, strRes,operAmt,operKind,operIncr;
 
             List<string> listCmd = new List<string>();
 
@@ -590,11 +590,11 @@ namespace ZenriVel
                     if (!md.IsSet("payType") || md.GetValue("payType").ToString() == "")
                     {
 
-                        wechat = "";
+                        payType = "";
                     }
                     else
                     {
-                        wechat = md.GetValue("payType").ToString();
+                        payType = md.GetValue("payType").ToString();
                     }
                     if (!md.IsSet("payKind") || md.GetValue("payKind").ToString() == "")
                     {
@@ -682,13 +682,13 @@ namespace ZenriVel
                     // payType "22" goes to its own procedure, which takes operIncr between the
                     // operator and the bill number. Every other payType value is passed as the
                     // first argument of the general procedure.
-                    if(wechat=="22")
+                    if(payType=="22")
                     {
-                        sSql = " psal_save_checkpay22_webservice '" + SqlText(wechat) + "','" + SqlText(cardNo) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "'," + SqlNumber(operIncr) + ",'" + SqlText(cardBillNo) + "'," + SqlNumber(correct);
+                        sSql = " psal_save_checkpay22_webservice '" + SqlText(payType) + "','" + SqlText(cardNo) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "'," + SqlNumber(operIncr) + ",'" + SqlText(cardBillNo) + "'," + SqlNumber(correct);
 
                     }else{
 
-                    sSql = " psal_save_checkpay_webservice  '" + SqlText(wechat) + "','" + SqlText(cardNo) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correct);
+                    sSql = " psal_save_checkpay_webservice  '" + SqlText(payType) + "','" + SqlText(cardNo) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correct);
                     }
 
                     listCmd.Add(sSql);
