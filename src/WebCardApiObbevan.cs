@@ -36,7 +36,7 @@ namespace ZenriVel
         /// 会员积分增加
         /// </summary>
         /// <param name="cardNo">会员卡号</param>
-        /// <param name="userType">卡账户类型</param>
+        /// <param name="useType">卡账户类型</param>
         /// <param name="storeId">门店编码</param>
         /// <param name="Integral">积分值</param>
         /// <param name="tradeNo">交易订单号</param>
@@ -44,11 +44,11 @@ namespace ZenriVel
         /// <param name="posNo">pos机号</param>
         /// <param name="cardBillNo">会员操作流水号</param>
         /// <param name="correctFlag">是否冲正</param>
-        public string MemberPointAdd(string cardNo, string userType, string storeId, string Integral, string tradeNo, string operUser, string posNo, string cardBillNo, string correctFlag)
+        public string MemberPointAdd(string cardNo, string useType, string storeId, string Integral, string tradeNo, string operUser, string posNo, string cardBillNo, string correctFlag)
         {
             // Points use operation kind '7'. posNo is accepted but does not appear in the
             // statement.
-            string sql = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(userType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','7'," + SqlNumber(Integral) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correctFlag);
+            string sql = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(useType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','7'," + SqlNumber(Integral) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correctFlag);
             List<string> listCmd = new List<string>();
             listCmd.Add(sql);
             Global.log4.Debug("[会员加积分]SQL命令:" + sql);
@@ -68,7 +68,7 @@ namespace ZenriVel
         /// 会员积分减少
         /// </summary>
         /// <param name="cardNo">会员卡号</param>
-        /// <param name="userType">卡账户类型</param>
+        /// <param name="useType">卡账户类型</param>
         /// <param name="storeId">门店编码</param>
         /// <param name="Integral">积分值</param>
         /// <param name="tradeNo">交易订单号</param>
@@ -76,11 +76,11 @@ namespace ZenriVel
         /// <param name="posNo">pos机号</param>
         /// <param name="cardBillNo">会员操作流水号</param>
         /// <param name="correctFlag">是否冲正</param>
-        public string MemberPointReduce(string cardNo, string userType, string storeId, string Integral, string tradeNo, string operUser, string posNo, string cardBillNo,string correctFlag)
+        public string MemberPointReduce(string cardNo, string useType, string storeId, string Integral, string tradeNo, string operUser, string posNo, string cardBillNo,string correctFlag)
         {
             // The reduction is the same call as MemberPointAdd with the points negated, so
             // Integral 100 is stored as -100.
-            string sql = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(userType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','7'," + SqlNegative(Integral) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correctFlag);
+            string sql = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(useType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','7'," + SqlNegative(Integral) + ",'" + SqlText(operUser) + "','" + SqlText(cardBillNo) + "'," + SqlNumber(correctFlag);
             List<string> listCmd = new List<string>();
             listCmd.Add(sql);
             Global.log4.Debug("[会员减积分]SQL命令:" + sql);
@@ -716,11 +716,11 @@ namespace ZenriVel
         /// <summary>
         /// 会员操作记录插入
         /// </summary>
-        public string MemberOperRecord(string cardNo, string userType, string operKind, string storeId, string operAmt, string tradeNo, string operUser)
+        public string MemberOperRecord(string cardNo, string useType, string operKind, string storeId, string operAmt, string tradeNo, string operUser)
         {
             // The bill number is sent empty and the correction flag as 0, so this always records a
             // plain, non-correcting operation.
-            string sString = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(userType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "','', 0";
+            string sString = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(useType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "','', 0";
             List<string> listCmd = new List<string>();
             listCmd.Add(sString);
             Global.log4.Debug("[会员操作记录]SQL命令:" + sString);
