@@ -222,8 +222,8 @@ namespace ZenriVel
                 DBOperation db = new DBOperation();
                 // The joined text is only for the debug log. The list itself is what gets
                 // executed.
-                string jsonCmd = string.Join(",", listCmd.ToArray());
-                Global.log4.Debug("[会员储值退款]调用参数:" + jsonCmd);
+                string sqlCmd = string.Join(",", listCmd.ToArray());
+                Global.log4.Debug("[会员储值退款]调用参数:" + sqlCmd);
                 // Every statement built from the input array is handed over in one
                 // ExecuteSqlWithTran call, not executed row by row.
                 strRes = db.ExecuteSqlWithTran(listCmd);
@@ -348,8 +348,8 @@ namespace ZenriVel
                 }
 
                 DBOperation db = new DBOperation();
-                string jsonCmd =string.Join(",",listCmd.ToArray());
-                Global.log4.Debug("[会员储值消费]调用参数:" + jsonCmd);
+                string sqlCmd =string.Join(",",listCmd.ToArray());
+                Global.log4.Debug("[会员储值消费]调用参数:" + sqlCmd);
                 strRes = db.ExecuteSqlWithTran(listCmd);
                 db.Dispose();
                 
@@ -550,8 +550,8 @@ namespace ZenriVel
                 }
 
                 DBOperation db = new DBOperation();
-                string jsonCmd = string.Join(",", listCmd.ToArray());
-                Global.log4.Debug("[券核销]调用参数:" + jsonCmd);
+                string sqlCmd = string.Join(",", listCmd.ToArray());
+                Global.log4.Debug("[券核销]调用参数:" + sqlCmd);
                 strRes = db.ExecuteSqlWithTran(listCmd);
                 db.Dispose();
                 Global.log4.Info("[券核销]--返回结果:" + strRes);
@@ -695,8 +695,8 @@ namespace ZenriVel
                 }
 
                 DBOperation db = new DBOperation();
-                string jsonCmd = string.Join(",", listCmd.ToArray());
-                Global.log4.Debug("[校验类支付核销]调用参数:" + jsonCmd);
+                string sqlCmd = string.Join(",", listCmd.ToArray());
+                Global.log4.Debug("[校验类支付核销]调用参数:" + sqlCmd);
                 strRes = db.ExecuteSqlWithTran(listCmd);
                 db.Dispose();
                 Global.log4.Info("[校验类支付核销]--返回结果:" + strRes);
@@ -720,10 +720,10 @@ namespace ZenriVel
         {
             // The bill number is sent empty and the correction flag as 0, so this always records a
             // plain, non-correcting operation.
-            string sString = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(useType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "','', 0";
+            string sql = "execute psal_save_card_reco_webservice '" + SqlText(cardNo) + "','" + SqlText(useType) + "','" + SqlText(tradeNo) + "','" + SqlText(storeId) + "','" + SqlText(operKind) + "'," + SqlNumber(operAmt) + ",'" + SqlText(operUser) + "','', 0";
             List<string> listCmd = new List<string>();
-            listCmd.Add(sString);
-            Global.log4.Debug("[会员操作记录]SQL命令:" + sString);
+            listCmd.Add(sql);
+            Global.log4.Debug("[会员操作记录]SQL命令:" + sql);
             DBOperation db = new DBOperation();
             string sResult = db.ExecuteSqlWithTran(listCmd);
             Global.log4.Info("[会员操作记录]结果:" + sResult);
