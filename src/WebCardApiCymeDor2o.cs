@@ -209,12 +209,12 @@ namespace ZenriVel
                             Global.log4.Debug("警告[会员积分帐户]调用耗时2超过5秒:" + spanTime2.ToString());
                         }
 
-                        JArray jData02 = JArray.Parse(rtnStr);
-                        if (jData02.Count > 0)
+                        JArray jPointAccounts = JArray.Parse(rtnStr);
+                        if (jPointAccounts.Count > 0)
                         {
-                            if (MyUtil.CheckJsonKey((JObject)jData02[0], "balance"))
+                            if (MyUtil.CheckJsonKey((JObject)jPointAccounts[0], "balance"))
                             {
-                                jMembInfo.Add("member_point", jData02[0]["balance"].ToString());
+                                jMembInfo.Add("member_point", jPointAccounts[0]["balance"].ToString());
                             }
                         }
                         // When the account array is empty or its first entry has no balance, the
@@ -248,12 +248,12 @@ namespace ZenriVel
                             Global.log4.Debug("警告[会员储值帐户]调用耗时3超过5秒:" + spanTime3.ToString());
                         }
 
-                        JArray jData03 = JArray.Parse(rtnStr);
-                        if (jData03.Count > 0)
+                        JArray jStoreAccounts = JArray.Parse(rtnStr);
+                        if (jStoreAccounts.Count > 0)
                         {
-                            if (MyUtil.CheckJsonKey((JObject)jData03[0], "balance"))
+                            if (MyUtil.CheckJsonKey((JObject)jStoreAccounts[0], "balance"))
                             {
-                                jMembInfo.Add("save_balance", jData03[0]["balance"].ToString());
+                                jMembInfo.Add("save_balance", jStoreAccounts[0]["balance"].ToString());
                             }
                         }
                         // Keeps save_balance always present so callers can read it without a key
@@ -546,12 +546,12 @@ namespace ZenriVel
                     //登录日志
                     Global.log4.Debug("[会员储值查询]结果:" + rtnStr);
 
-                    JArray jData02 = JArray.Parse(rtnStr);
-                    if (jData02.Count > 0)
+                    JArray jStoreAccounts = JArray.Parse(rtnStr);
+                    if (jStoreAccounts.Count > 0)
                     {
-                        if (MyUtil.CheckJsonKey((JObject)jData02[0], "balance"))
+                        if (MyUtil.CheckJsonKey((JObject)jStoreAccounts[0], "balance"))
                         {
-                            jMembInfo.Add("save_balance", jData02[0]["balance"].ToString());
+                            jMembInfo.Add("save_balance", jStoreAccounts[0]["balance"].ToString());
                         }
                     }
                     // Defaults to "0.00" when the account array is empty or has no balance.
