@@ -1142,26 +1142,25 @@ namespace ZenriVel
                 // vltrtype is fixed at "1".
                 if (jStr["isuse"].ToString().ToLower().Equals("true"))
                 {
-                    JObject jArrVlt = new JObject();
-                    JObject jStr1 = new JObject();
+                    JObject jCoupon = new JObject();
                     // couponInfo must be present on a usable coupon, or the field reads below
                     // throw and end in the catch.
-                    jStr1 = jStr["couponInfo"].ToObject<JObject>();
-                    jArrVlt.Add("code", "0");
-                    jArrVlt.Add("message", "");
-                    jArrVlt.Add("couponNo", jStr1["couponNo"].ToString());
-                    jArrVlt.Add("vltrtype", "1");
-                    jArrVlt.Add("couponStatus", jStr1["couponStatus"].ToString());
-                    jArrVlt.Add("denomination", jStr1["facevalue"].ToString());
+                    JObject jCouponInfo = jStr["couponInfo"].ToObject<JObject>();
+                    jCoupon.Add("code", "0");
+                    jCoupon.Add("message", "");
+                    jCoupon.Add("couponNo", jCouponInfo["couponNo"].ToString());
+                    jCoupon.Add("vltrtype", "1");
+                    jCoupon.Add("couponStatus", jCouponInfo["couponStatus"].ToString());
+                    jCoupon.Add("denomination", jCouponInfo["facevalue"].ToString());
 
-                    JArray jArrJson = new JArray();
-                    jArrJson.Add(jArrVlt);
+                    JArray jCouponList = new JArray();
+                    jCouponList.Add(jCoupon);
 
                     JArray jArrVltItem = new JArray();
                     JObject jStrVltItem = new JObject();
                     jStrVltItem.Add("code", "0");
                     jStrVltItem.Add("message", "");
-                    jStrVltItem.Add("data", jArrJson);
+                    jStrVltItem.Add("data", jCouponList);
                     jArrVltItem.Add(jStrVltItem);
 
                     //登录日志
@@ -1388,28 +1387,27 @@ namespace ZenriVel
                 }
                 if (short.Parse(jStr["total"].ToString()) > 0)
                 {
-                    JObject jJsonArr = new JObject();
-                    JArray jarrjArr = new JArray();
-                    jarrjArr = JArray.Parse(jStr["data"].ToString());
+                    JObject jGiftCard = new JObject();
+                    JArray jData = JArray.Parse(jStr["data"].ToString());
 
-                    jJsonArr.Add("code", "0");
+                    jGiftCard.Add("code", "0");
                     // statusName is carried as the item message, and status and balance are copied
                     // as text. Each of these keys must exist, or the catch takes over.
-                    jJsonArr.Add("message", jarrjArr[0]["statusName"].ToString());
-                    jJsonArr.Add("cardNo", jarrjArr[0]["cardNumber"].ToString());
-                    jJsonArr.Add("status", jarrjArr[0]["status"].ToString());
-                    jJsonArr.Add("balance", jarrjArr[0]["balance"].ToString());
-                    jJsonArr.Add("memberId", jarrjArr[0]["memberId"].ToString());
+                    jGiftCard.Add("message", jData[0]["statusName"].ToString());
+                    jGiftCard.Add("cardNo", jData[0]["cardNumber"].ToString());
+                    jGiftCard.Add("status", jData[0]["status"].ToString());
+                    jGiftCard.Add("balance", jData[0]["balance"].ToString());
+                    jGiftCard.Add("memberId", jData[0]["memberId"].ToString());
 
-                    JArray jarrJson01 = new JArray();
-                    jarrJson01.Add(jJsonArr);
+                    JArray jGiftCardList = new JArray();
+                    jGiftCardList.Add(jGiftCard);
 
                     JArray jArrGift = new JArray();
                     JObject jStrGift = new JObject();
 
                     jStrGift.Add("code", "0");
                     jStrGift.Add("message", "");
-                    jStrGift.Add("data", jarrJson01);
+                    jStrGift.Add("data", jGiftCardList);
                     jArrGift.Add(jStrGift);
 
                     Global.log4.Debug("[礼品卡信息查询]--返回结果:" + MyUtil.SetResultJoson("0", "", jArrGift));
