@@ -37,8 +37,6 @@ namespace ZenriVel
             string rtnStr;
 
             Cymedor2oConfig config = new Cymedor2oConfig();
-            param = "";
-            cardNumber = "";
             
 
             // This branch runs before the try, so a bad barcode throws to the caller instead of
@@ -431,13 +429,11 @@ namespace ZenriVel
         /* 会员储值   */
         public string MemberStoreQuery(string inPara,String inType)
         {
-            string sURL, param, rtnStr;
+            string sURL, rtnStr;
             string cardNumber = "";
             string phoneNumber = "";
 
             Cymedor2oConfig config = new Cymedor2oConfig();
-            cardNumber = "";
-            phoneNumber = "";
             // Only the track delimiters are stripped for type 5, and the rest is the card number.
             // The input must be non-empty, and this code runs outside the try.
             if (inType == "5")    //5->条码
@@ -586,8 +582,6 @@ namespace ZenriVel
         /// </summary>
         public string MemberStorePay(String sparams) 
         {
-            List<string> list = new List<string>();
-
             string sURL, param, info, cardNo, tradeNo, storeNo, operAmt, operUser, saleAmount, cardBillNo, correctFlag;
             string rtnStr;
 
@@ -598,9 +592,8 @@ namespace ZenriVel
             {
                 JArray jStr = JArray.Parse(sparams);
 
-                int i = 0;
                 MyData Mydata = new MyData();
-                Mydata.FromJsonStr(jStr[i].ToString());
+                Mydata.FromJsonStr(jStr[0].ToString());
 
                 if (Mydata.IsSet("cardNo") == true && Mydata.GetValue("cardNo").ToString() != "")
                 {
@@ -775,8 +768,6 @@ namespace ZenriVel
         /// </summary>
         public string MemberStoreRefund(String sparams)
         {
-            List<string> list = new List<string>();
-
             string sURL, param, info, cardNo, tradeNo, storeNo, operAmt, operUser, saleAmount, cardBillNo;
             string rtnStr;
 
@@ -785,9 +776,8 @@ namespace ZenriVel
             try
             {
                 JArray jStr = JArray.Parse(sparams);
-                int i = 0;
                 MyData Mydata = new MyData();
-                Mydata.FromJsonStr(jStr[i].ToString());
+                Mydata.FromJsonStr(jStr[0].ToString());
                 if (Mydata.IsSet("cardNo") == true && Mydata.GetValue("cardNo").ToString() != "")
                 {
                     cardNo = Mydata.GetValue("cardNo").ToString();
@@ -918,8 +908,6 @@ namespace ZenriVel
         /// </summary>
         public string MemberStoreRecharge(String sparams)
         {
-            List<string> list = new List<string>();
-
             string sURL, param, info, cardNo, tradeNo, storeNo, operAmt, operUser, correctFlag;
             string rtnStr;
             string logstr = "";
@@ -931,9 +919,8 @@ namespace ZenriVel
             {
                 JArray jStr = JArray.Parse(sparams);
 
-                int i = 0;
                 MyData Mydata = new MyData();
-                Mydata.FromJsonStr(jStr[i].ToString());
+                Mydata.FromJsonStr(jStr[0].ToString());
 
                 if (Mydata.IsSet("cardNo") == true && Mydata.GetValue("cardNo").ToString() != "")
                 {
@@ -1093,12 +1080,10 @@ namespace ZenriVel
 
 
         /* 优惠券   */
-        public string CouponInfoQuery(String sparams)
+        public string CouponInfoQuery(String couponNo)
         {
             Cymedor2oConfig config = new Cymedor2oConfig();
             string rtnStr = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[券信息查询]");
-
-            string couponNo = sparams;
 
             try
             {
@@ -1209,8 +1194,7 @@ namespace ZenriVel
             Cymedor2oConfig config = new Cymedor2oConfig();
             string rtnStr = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[券核销]");
 
-            string strVltData, couponNo, strVltInfo, saleamt,cardBillNo;
-            List<string> list = new List<string>();
+            string strVltData, couponNo, strVltInfo, cardBillNo;
             strVltData = "";
             cardBillNo = "";
             strVltInfo = "";
@@ -1310,12 +1294,10 @@ namespace ZenriVel
         }
 
         /* 会员券列表   */
-        public string CouponInfoList( String sparams ) 
+        public string CouponInfoList(String cardNo) 
         {
             Cymedor2oConfig config = new Cymedor2oConfig();
             string rtnStr = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[会员券列表]");
-
-            string  cardNo = sparams;
 
             try
             {
@@ -1351,12 +1333,10 @@ namespace ZenriVel
         }
 
         /* 礼品卡   */
-        public string GiftCardQuery(String sparams)
+        public string GiftCardQuery(String cardNo)
         {
             Cymedor2oConfig config = new Cymedor2oConfig();
             string rtnStr = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[礼品卡信息查询]");
-
-            string cardNo = sparams;
 
             try
             {
@@ -1457,7 +1437,7 @@ namespace ZenriVel
 
             //日志
             Global.log4.Debug("[礼品卡支付]入参:" + sparams);
-            string cardNo, gftCardMoney, memberId, strPost, inf, sURL, absSaleAm, cardBillNo, param, correctFlag;
+            string cardNo, gftCardMoney, memberId, sURL, absSaleAm, cardBillNo, param, correctFlag;
 
             try
             {
@@ -1466,9 +1446,8 @@ namespace ZenriVel
                 string s = jStr["itemList"].ToString();
                 JArray jStr2 = JArray.Parse(s);
 
-                int i = 0;
                 MyData Mydata = new MyData();
-                Mydata.FromJsonStr(jStr2[i].ToString());
+                Mydata.FromJsonStr(jStr2[0].ToString());
 
                 cardNo = ((Mydata.IsSet("cardNo") == true) ? Mydata.GetValue("cardNo").ToString() : "");
                 gftCardMoney = ((Mydata.IsSet("operAmt") == true) ? Mydata.GetValue("operAmt").ToString() : "");
