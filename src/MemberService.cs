@@ -1174,7 +1174,7 @@ namespace ZenriVel
                 else if (string.Compare(channel, "cymedor2o", true) == 0)
                 {
                     WebCardApiCymeDor2o oWebCardApiCymeDor2o = new WebCardApiCymeDor2o();
-                    sOut = oWebCardApiCymeDor2o.couponVerification(itemList);
+                    sOut = oWebCardApiCymeDor2o.CouponVerification(itemList);
                 }
                 else
                 {

@@ -1189,7 +1189,7 @@ namespace ZenriVel
         /// Redeems every coupon in the sparams array in a single call. The orderId is the
         /// cardBillNo of the last element, so all elements should carry the same bill number.
         /// </summary>
-        public string couponVerification(String sparams)
+        public string CouponVerification(String sparams)
         {
             Cymedor2oConfig config = new Cymedor2oConfig();
             string rtnStr = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[券核销]");
