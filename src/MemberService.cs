@@ -24,8 +24,8 @@ namespace ZenriVel
             try
             {
                 Global.log4.Debug("[会员服务版本信息]入口。");
-                string zhuText = "[{\"Version\":\"" + Global.webVersion + "\"}]";
-                sOut = String.Format("\"code\":\"0\",\"message\":\"\",\"data\":{0}", zhuText);
+                string versionText = "[{\"Version\":\"" + Global.webVersion + "\"}]";
+                sOut = String.Format("\"code\":\"0\",\"message\":\"\",\"data\":{0}", versionText);
                 sOut = "{" + sOut + "}";
                 Newtonsoft.Json.Linq.JArray dataArray = new Newtonsoft.Json.Linq.JArray();
                 Newtonsoft.Json.Linq.JObject tmpObj = Newtonsoft.Json.Linq.JObject.Parse(sOut);
@@ -56,7 +56,6 @@ namespace ZenriVel
         {
             string sOut, inSendText, inPara, inType, storeId, channel;
             DateTime dtBegin = DateTime.Now;
-            JsonData oJsonOut = new JsonData();
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[会员资料查询]");
             try
             {
@@ -71,7 +70,6 @@ namespace ZenriVel
                 Global.log4.Debug("[会员资料查询]入参:" + inSendText);
 
                 MyData aData = new MyData();
-                MyConfig aConfig = new MyConfig();
 
                 aData.FromJsonStr(inSendText);
                 //检查inPara是否正确传入
@@ -179,7 +177,6 @@ namespace ZenriVel
                 MyData aData = new MyData();
 
                 aData.FromJsonStr(inSendText);
-                MyConfig aConfig = new MyConfig();
                 //检查cardNo是否正确传入
                 if (aData.IsSet("cardNo") && aData.GetValue("cardNo").ToString() != "") //会员卡号
                 {
@@ -342,7 +339,6 @@ namespace ZenriVel
                 MyData aData = new MyData();
 
                 aData.FromJsonStr(inSendText);
-                MyConfig aConfig = new MyConfig();
                 //检查cardNo是否正确传入
                 if (aData.IsSet("cardNo") && aData.GetValue("cardNo").ToString() != "") //会员卡号
                 {
@@ -484,7 +480,6 @@ namespace ZenriVel
         {
             string sOut, inSendText, inPara, inType, storeId, channel;
             DateTime dtBegin = DateTime.Now;
-            JsonData oJsonOut = new JsonData();
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[会员储值查询]");
             try
             {
@@ -500,7 +495,6 @@ namespace ZenriVel
                 Global.log4.Debug("[会员储值查询]入参:" + inSendText);
 
                 MyData aData = new MyData();
-                MyConfig aConfig = new MyConfig();
 
                 aData.FromJsonStr(inSendText);
                 //检查inPara是否正确传入
@@ -886,7 +880,6 @@ namespace ZenriVel
             string sOut, inSendText, cardNo,channel;
             DateTime dtBegin = DateTime.Now;
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[储值卡当天消费金额]");
-            JsonData oJsonOut = new JsonData();
             try
             {
 
@@ -929,7 +922,7 @@ namespace ZenriVel
                 if (string.Compare(channel, "obbevan", true) == 0)
                 {
                     WebCardApiObbevan oWebCardApiObbevan = new WebCardApiObbevan();
-                    sOut = oWebCardApiObbevan.MemberTodayMagCardCost(cardNo); ;
+                    sOut = oWebCardApiObbevan.MemberTodayMagCardCost(cardNo);
                 }
                 else
                 {
@@ -970,7 +963,6 @@ namespace ZenriVel
             string sOut, inSendText, cardNo, channel;
             DateTime dtBegin = DateTime.Now;
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[会员券列表]");
-            JsonData oJsonOut = new JsonData();
             try
             {
 
@@ -1053,7 +1045,6 @@ namespace ZenriVel
             string sOut, inSendText, couponNo,channel;
             DateTime dtBegin = DateTime.Now;
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[查询券信息]");
-            JsonData oJsonOut = new JsonData();
             try
             {
 
@@ -1142,7 +1133,6 @@ namespace ZenriVel
             string sOut, inSendText, channel;
             DateTime dtBegin = DateTime.Now;
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[券核销]");
-            JsonData oJsonOut = new JsonData();
             try
             {
                 System.IO.Stream soap = HttpContext.Current.Request.InputStream;
@@ -1216,7 +1206,6 @@ namespace ZenriVel
             string sOut, inSendText,channel;
             DateTime dtBegin = DateTime.Now;
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[校验类支付核销]");
-            JsonData oJsonOut = new JsonData();
             try
             {
 
@@ -1301,7 +1290,6 @@ namespace ZenriVel
                 MyData aData = new MyData();
 
                 aData.FromJsonStr(inSendText);
-                MyConfig aConfig = new MyConfig();
                 //检查cardNo是否正确传入
                 if (aData.IsSet("cardNo") && aData.GetValue("cardNo").ToString() != "") //会员卡号
                 {
@@ -1425,7 +1413,6 @@ namespace ZenriVel
             string sOut, inSendText, cardNo, channel;
             DateTime dtBegin = DateTime.Now;
             sOut = MyUtil.GetErrorStr("SYSTEM_ERROR", "系统异常:[礼品卡信息查询]");
-            JsonData oJsonOut = new JsonData();
             try
             {
 
