@@ -262,14 +262,6 @@ namespace ZenriVel
                 {
                     useType = "21";
                 }
-                if (aData.IsSet("useType") && aData.GetValue("useType").ToString() != "") //storeCost 或销售交易中传0，如果是optCardCost和distoreCost传 1，如果是outbranchCost和indexCardCost 传 2
-                {
-                    useType = aData.GetValue("useType").ToString();
-                }
-                else
-                {
-                    useType = "21";
-                }
                 if (aData.IsSet("operUser") && aData.GetValue("operUser").ToString() != "") //操作员编号
                 {
                     operUser = aData.GetValue("operUser").ToString();
@@ -411,14 +403,6 @@ namespace ZenriVel
                 else
                 {
                     CorrectFlag = "0";
-                }
-                if (aData.IsSet("useType") && aData.GetValue("useType").ToString() != "") //storeCost 或销售交易中传0，如果是optCardCost和distoreCost传 1，如果是outbranchCost和indexCardCost 传 2
-                {
-                    useType = aData.GetValue("useType").ToString();
-                }
-                else
-                {
-                    useType = "21";
                 }
                 if (aData.IsSet("useType") && aData.GetValue("useType").ToString() != "") //storeCost 或销售交易中传0，如果是optCardCost和distoreCost传 1，如果是outbranchCost和indexCardCost 传 2
                 {
@@ -1348,14 +1332,6 @@ namespace ZenriVel
                 else
                 {
                     storeId = "001";
-                }
-                if (aData.IsSet("useType") && aData.GetValue("useType").ToString() != "") //storeCost 或销售交易中传0，如果是optCardCost和distoreCost传 1，如果是outbranchCost和indexCardCost 传 2
-                {
-                    useType = aData.GetValue("useType").ToString();
-                }
-                else
-                {
-                    useType = "21";
                 }
                 if (aData.IsSet("useType") && aData.GetValue("useType").ToString() != "") //storeCost 或销售交易中传0，如果是optCardCost和distoreCost传 1，如果是outbranchCost和indexCardCost 传 2
                 {
