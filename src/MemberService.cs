@@ -35,7 +35,7 @@ namespace ZenriVel
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员服务版本信息]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -129,12 +129,12 @@ namespace ZenriVel
             }//END try
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员资料查询]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员资料查询]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -288,7 +288,7 @@ namespace ZenriVel
             } //END try
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员积分增加]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -438,7 +438,7 @@ namespace ZenriVel
             } //END try
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员积分减少]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -538,12 +538,12 @@ namespace ZenriVel
             }//END try
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值查询]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值查询]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -610,12 +610,12 @@ namespace ZenriVel
             }//END try
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值退款]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值退款]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -682,12 +682,12 @@ namespace ZenriVel
             }//END try
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值消费]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值消费]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -754,12 +754,12 @@ namespace ZenriVel
             }//END try
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值充值]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员储值充值]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -832,12 +832,12 @@ namespace ZenriVel
             }
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员卡记录流水号]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员卡记录流水号]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -915,12 +915,12 @@ namespace ZenriVel
             }
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[储值卡当天消费金额]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[储值卡当天消费金额]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -997,12 +997,12 @@ namespace ZenriVel
             }
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员券列表]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员券列表]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -1085,12 +1085,12 @@ namespace ZenriVel
             }
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[查询券信息]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[查询券信息]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -1158,12 +1158,12 @@ namespace ZenriVel
             }
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[券核销]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[券核销]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -1226,12 +1226,12 @@ namespace ZenriVel
             }
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[校验类支付核销]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[校验类支付核销]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -1362,7 +1362,7 @@ namespace ZenriVel
             } //END try
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[会员操作记录]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -1440,12 +1440,12 @@ namespace ZenriVel
             }
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[查询券信息]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[查询券信息]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally
@@ -1505,12 +1505,12 @@ namespace ZenriVel
             }//END try
             catch (MyException ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[礼品卡支付]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             catch (Exception ex)
             {
-                sOut = MyUtil.GetErrorStr("-1", ex.Message.ToString());
+                sOut = MyUtil.GetErrorStr("-1", ex.Message);
                 Global.log4.Error("[礼品卡支付]--返回结果:" + MyUtil.UnicodeToGB(sOut.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
             }
             finally

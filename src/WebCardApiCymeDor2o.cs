@@ -277,7 +277,7 @@ namespace ZenriVel
             {
                 // Any exception in this method is returned as code "10". Most other methods use
                 // "-1" for the same case.
-                rtnStr = MyUtil.GetErrorStr("10", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("10", err.Message);
                 //登录日志
                 Global.log4.Error("[会员资料查询]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%","%%")));
                 return rtnStr;
@@ -568,7 +568,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("10", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("10", err.Message);
                 //登录日志
                 Global.log4.Error("[会员储值查询]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%","%%")));
                 return rtnStr;
@@ -755,7 +755,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
                 //登录日志
                 Global.log4.Error("[会员储值消费]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return rtnStr;
@@ -893,7 +893,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
                 //登录日志
                 Global.log4.Error("[会员储值退款]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 // Only this method's catch returns the error after UnicodeToGB. Its success paths
@@ -1071,7 +1071,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
                 //登录日志
                 Global.log4.Error("[会员储值充值]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return MyUtil.UnicodeToGB(rtnStr);
@@ -1177,7 +1177,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
 
                 //登录日志
                 Global.log4.Error("[券信息查询]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%","%%")));
@@ -1286,7 +1286,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
                 //登录日志
                 Global.log4.Error("[券核销]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return rtnStr;
@@ -1324,7 +1324,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
 
                 //登录日志
                 Global.log4.Error("[会员券列表]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%","%%")));
@@ -1418,7 +1418,7 @@ namespace ZenriVel
             catch (Exception err)
             {
 
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
                 //登录日志
                 Global.log4.Error("[礼品卡信息查询]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%","%%")));
                 return rtnStr;
@@ -1559,7 +1559,7 @@ namespace ZenriVel
             }
             catch (Exception err)
             {
-                rtnStr = MyUtil.GetErrorStr("-1", err.Message.ToString());
+                rtnStr = MyUtil.GetErrorStr("-1", err.Message);
                 //登录日志
                 Global.log4.Error("[礼品卡支付]--返回结果:" + MyUtil.UnicodeToGB(rtnStr.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return rtnStr;

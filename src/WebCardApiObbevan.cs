@@ -240,7 +240,7 @@ namespace ZenriVel
             }
             catch (Exception er)
             {
-                strRes = MyUtil.GetErrorStr("-1", er.Message.ToString());
+                strRes = MyUtil.GetErrorStr("-1", er.Message);
                 // Line breaks are stripped so the error stays on one log line, and % is doubled
                 // before the text reaches the logger.
                 Global.log4.Error("[会员储值退款]--返回结果:" + MyUtil.UnicodeToGB(strRes.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
@@ -362,7 +362,7 @@ namespace ZenriVel
             }
             catch (Exception er)
             {
-                strRes = MyUtil.GetErrorStr("-1", er.Message.ToString());
+                strRes = MyUtil.GetErrorStr("-1", er.Message);
                 Global.log4.Error("[会员储值消费]--返回结果:" + MyUtil.UnicodeToGB(strRes.Replace("\n", "").Replace("\r", "").Replace("%","%%")));
                 return strRes;
             }
@@ -393,7 +393,7 @@ namespace ZenriVel
             }
             catch (Exception er)
             {
-                sRes = MyUtil.GetErrorStr("-1", er.Message.ToString());
+                sRes = MyUtil.GetErrorStr("-1", er.Message);
                 Global.log4.Error("[会员卡记录流水号]--返回结果:" + MyUtil.UnicodeToGB(sRes.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return sRes;
             }
@@ -425,7 +425,7 @@ namespace ZenriVel
             }
             catch (Exception er)
             {
-                sRes = MyUtil.GetErrorStr("-1", er.Message.ToString());
+                sRes = MyUtil.GetErrorStr("-1", er.Message);
                 Global.log4.Error("[当天消费金额]--返回结果:" + MyUtil.UnicodeToGB(sRes.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return sRes;
             }
@@ -456,7 +456,7 @@ namespace ZenriVel
             }
             catch (Exception er)
             {
-                sRes = MyUtil.GetErrorStr("-1", er.Message.ToString());
+                sRes = MyUtil.GetErrorStr("-1", er.Message);
                 Global.log4.Error("[查询券信息]--返回结果:" + MyUtil.UnicodeToGB(sRes.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return sRes;
             }
@@ -563,7 +563,7 @@ namespace ZenriVel
             }
             catch (Exception er)
             {
-                strRes = MyUtil.GetErrorStr("-1", er.Message.ToString());
+                strRes = MyUtil.GetErrorStr("-1", er.Message);
                 Global.log4.Error("[券核销]--返回结果:" + MyUtil.UnicodeToGB(strRes.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return strRes;
             }
@@ -708,7 +708,7 @@ namespace ZenriVel
             }
             catch (Exception er)
             {
-                strRes = MyUtil.GetErrorStr("-1", er.Message.ToString());
+                strRes = MyUtil.GetErrorStr("-1", er.Message);
                 Global.log4.Error("[校验类支付核销]--返回结果:" + MyUtil.UnicodeToGB(strRes.Replace("\n", "").Replace("\r", "").Replace("%", "%%")));
                 return strRes;
             }
