@@ -30,7 +30,7 @@ namespace ZenriVel
                 Newtonsoft.Json.Linq.JArray dataArray = new Newtonsoft.Json.Linq.JArray();
                 Newtonsoft.Json.Linq.JObject tmpObj = Newtonsoft.Json.Linq.JObject.Parse(sOut);
                 dataArray.Add(tmpObj);
-                sOut = MyUtil.SetResultJoson("0", "", dataArray);
+                sOut = MyUtil.SetResultJson("0", "", dataArray);
                 Global.log4.Debug("[会员服务版本信息]结果:" + sOut.Replace("\n", "").Replace("\r", ""));
             }
             catch (Exception ex)

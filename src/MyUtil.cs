@@ -13,15 +13,15 @@ namespace ZenriVel
         /// <summary>
         /// 结果JSON {"code":…,"message":…,"data":…}
         /// </summary>
-        public static string SetResultJoson(string code, string message, JArray data)
+        public static string SetResultJson(string code, string message, JArray data)
         {
-            return SetResultJoson(code, message, data.ToString(Formatting.None));
+            return SetResultJson(code, message, data.ToString(Formatting.None));
         }
 
         /// <summary>
         /// 结果JSON, data 为JSON文本,原样放入
         /// </summary>
-        public static string SetResultJoson(string code, string message, string data)
+        public static string SetResultJson(string code, string message, string data)
         {
             return "{\"code\":" + JsonConvert.ToString(code) + ",\"message\":" + JsonConvert.ToString(message) + ",\"data\":" + data + "}";
         }
@@ -31,7 +31,7 @@ namespace ZenriVel
         /// </summary>
         public static string GetErrorStr(string code, string message)
         {
-            return SetResultJoson(code, message, new JArray());
+            return SetResultJson(code, message, new JArray());
         }
 
         /// <summary>

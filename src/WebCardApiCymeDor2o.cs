@@ -267,7 +267,7 @@ namespace ZenriVel
 
                     // The member object goes inside a one-element array under the "0"/"OK"
                     // envelope. A total of 0 returns a code "1" error instead.
-                    rtnStr = MyUtil.SetResultJoson("0", "OK", _result);
+                    rtnStr = MyUtil.SetResultJson("0", "OK", _result);
                 }
             
                
@@ -326,14 +326,14 @@ namespace ZenriVel
                 JObject jStr1 = JObject.Parse(rtnStr);
                 jStr1["code"] = "0";
                 _returnJsonArray.Add(jStr1);
-                return MyUtil.SetResultJoson("0", "", _returnJsonArray);
+                return MyUtil.SetResultJson("0", "", _returnJsonArray);
             }
             else
             {
                 JArray _returnJsonArray = new JArray();
                 JObject jStr1 = JObject.Parse(rtnStr);
                 _returnJsonArray.Add(jStr1);
-                return MyUtil.SetResultJoson("0", "", _returnJsonArray);
+                return MyUtil.SetResultJson("0", "", _returnJsonArray);
             }
         }
 
@@ -376,14 +376,14 @@ namespace ZenriVel
                 JObject jStr1 = JObject.Parse(rtnStr);
                 jStr1["code"] = "0";
                 _returnJsonArray.Add(jStr1);
-                return MyUtil.SetResultJoson("0", "", _returnJsonArray);
+                return MyUtil.SetResultJson("0", "", _returnJsonArray);
             }
             else
             {
                 JArray _returnJsonArray = new JArray();
                 JObject jStr1 = JObject.Parse(rtnStr);
                 _returnJsonArray.Add(jStr1);
-                return MyUtil.SetResultJoson("0", "", _returnJsonArray);
+                return MyUtil.SetResultJson("0", "", _returnJsonArray);
             }
         }
 
@@ -559,7 +559,7 @@ namespace ZenriVel
                     JArray _result = new JArray();
                     _result.Add(jMembInfo);
 
-                    rtnStr = MyUtil.SetResultJoson("0", "OK", _result);
+                    rtnStr = MyUtil.SetResultJson("0", "OK", _result);
 
                     //登录日志
                     Global.log4.Debug("[会员储值查询]--返回结果:" + MyUtil.UnicodeToGB(rtnStr));
@@ -736,8 +736,8 @@ namespace ZenriVel
                         _returnJsonArray.Add(jResult);
 
                         //登录日志
-                        Global.log4.Debug("[会员储值消费]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray).Replace("\n", "").Replace("\r", ""));
-                        return MyUtil.SetResultJoson("0", "OK", _returnJsonArray);
+                        Global.log4.Debug("[会员储值消费]--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray).Replace("\n", "").Replace("\r", ""));
+                        return MyUtil.SetResultJson("0", "OK", _returnJsonArray);
                     }
                     else
                     {
@@ -748,8 +748,8 @@ namespace ZenriVel
                         _returnJsonArray.Add(jResult);
 
                         //登录日志
-                        Global.log4.Error("[会员储值消费]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray).Replace("\n", "").Replace("\r", ""));
-                        return MyUtil.SetResultJoson("0", "", _returnJsonArray);
+                        Global.log4.Error("[会员储值消费]--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray).Replace("\n", "").Replace("\r", ""));
+                        return MyUtil.SetResultJson("0", "", _returnJsonArray);
                     }
                 }
             }
@@ -875,8 +875,8 @@ namespace ZenriVel
                         jResult.Add("message", "");
                         _returnJsonArray.Add(jResult);
 
-                        Global.log4.Debug("[会员储值退款]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
-                        return MyUtil.SetResultJoson("0", "OK", _returnJsonArray);
+                        Global.log4.Debug("[会员储值退款]--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray));
+                        return MyUtil.SetResultJson("0", "OK", _returnJsonArray);
                     }
                     else
                     {
@@ -886,8 +886,8 @@ namespace ZenriVel
                         jResult.Add("message", jStr1["data"].ToString());
                         _returnJsonArray.Add(jResult);
 
-                        Global.log4.Error("[会员储值退款]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
-                        return MyUtil.SetResultJoson("0", "", _returnJsonArray);
+                        Global.log4.Error("[会员储值退款]--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray));
+                        return MyUtil.SetResultJson("0", "", _returnJsonArray);
                     }
                 }
             }
@@ -1027,8 +1027,8 @@ namespace ZenriVel
                         jResult.Add("message", "");
                         _returnJsonArray.Add(jResult);
                         //登录日志
-                        Global.log4.Debug(logstr +"--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
-                        return MyUtil.UnicodeToGB(MyUtil.SetResultJoson("0", "OK", _returnJsonArray));
+                        Global.log4.Debug(logstr +"--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray));
+                        return MyUtil.UnicodeToGB(MyUtil.SetResultJson("0", "OK", _returnJsonArray));
                        
                     }
                     else if (correctFlag != "0" && jStr1["code"].ToString().CompareTo("210500") == 0)
@@ -1040,8 +1040,8 @@ namespace ZenriVel
                         jResult.Add("message", "");
                         _returnJsonArray.Add(jResult);
                         //登录日志
-                        Global.log4.Debug(logstr + "--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
-                        return MyUtil.UnicodeToGB(MyUtil.SetResultJoson("0", "OK", _returnJsonArray));
+                        Global.log4.Debug(logstr + "--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray));
+                        return MyUtil.UnicodeToGB(MyUtil.SetResultJson("0", "OK", _returnJsonArray));
 
                     }
                     else
@@ -1066,7 +1066,7 @@ namespace ZenriVel
                         jResult.Add("code", "0");
                         jResult.Add("message", "");
                         _returnJsonArray.Add(jResult);
-                        return MyUtil.UnicodeToGB(MyUtil.SetResultJoson("0", "OK", _returnJsonArray));
+                        return MyUtil.UnicodeToGB(MyUtil.SetResultJson("0", "OK", _returnJsonArray));
                 }
             }
             catch (Exception err)
@@ -1149,8 +1149,8 @@ namespace ZenriVel
                     jArrVltItem.Add(jStrVltItem);
 
                     //登录日志
-                    Global.log4.Debug("[券信息查询]--返回结果:" + MyUtil.SetResultJoson("0", "", jArrVltItem));
-                    return MyUtil.SetResultJoson("0", "OK", jArrVltItem);
+                    Global.log4.Debug("[券信息查询]--返回结果:" + MyUtil.SetResultJson("0", "", jArrVltItem));
+                    return MyUtil.SetResultJson("0", "OK", jArrVltItem);
                 }
                 else
                 {
@@ -1171,8 +1171,8 @@ namespace ZenriVel
                     jArrVltItem.Add(jStrErr1);
 
                     //登录日志
-                    Global.log4.Error("[券信息查询]--返回结果:" + MyUtil.SetResultJoson("0", "", jArrVltItem));
-                    return MyUtil.SetResultJoson("0", "", jArrVltItem);
+                    Global.log4.Error("[券信息查询]--返回结果:" + MyUtil.SetResultJson("0", "", jArrVltItem));
+                    return MyUtil.SetResultJson("0", "", jArrVltItem);
                 }
             }
             catch (Exception err)
@@ -1268,8 +1268,8 @@ namespace ZenriVel
                     _returnJsonArray.Add(jResult);
 
                     //登录日志
-                    Global.log4.Debug("[券核销]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
-                    return MyUtil.SetResultJoson("0", "OK", _returnJsonArray);
+                    Global.log4.Debug("[券核销]--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray));
+                    return MyUtil.SetResultJson("0", "OK", _returnJsonArray);
                 }
                 else
                 {
@@ -1280,8 +1280,8 @@ namespace ZenriVel
              
                     _returnJsonArray.Add(jResult);
                     //登录日志
-                    Global.log4.Error("[券核销]--返回结果:" + MyUtil.SetResultJoson("0", "", _returnJsonArray));
-                    return MyUtil.SetResultJoson("0", "", _returnJsonArray);
+                    Global.log4.Error("[券核销]--返回结果:" + MyUtil.SetResultJson("0", "", _returnJsonArray));
+                    return MyUtil.SetResultJson("0", "", _returnJsonArray);
                 }
             }
             catch (Exception err)
@@ -1390,8 +1390,8 @@ namespace ZenriVel
                     jStrGift.Add("data", jGiftCardList);
                     jArrGift.Add(jStrGift);
 
-                    Global.log4.Debug("[礼品卡信息查询]--返回结果:" + MyUtil.SetResultJoson("0", "", jArrGift));
-                    return MyUtil.SetResultJoson("0", "OK", jArrGift);
+                    Global.log4.Debug("[礼品卡信息查询]--返回结果:" + MyUtil.SetResultJson("0", "", jArrGift));
+                    return MyUtil.SetResultJson("0", "OK", jArrGift);
                 }
                 else
                 {
@@ -1411,8 +1411,8 @@ namespace ZenriVel
                     jArrGift.Add(jStrErr1);
 
                     //登录日志
-                    Global.log4.Error("[礼品卡信息查询]--返回结果:" + MyUtil.SetResultJoson("0", "", jArrGift));
-                    return MyUtil.SetResultJoson("0", "", jArrGift);
+                    Global.log4.Error("[礼品卡信息查询]--返回结果:" + MyUtil.SetResultJson("0", "", jArrGift));
+                    return MyUtil.SetResultJson("0", "", jArrGift);
                 }
             }
             catch (Exception err)
@@ -1553,8 +1553,8 @@ namespace ZenriVel
                     _result.Add(jResult);
                     //登录日志
                     Global.log4.Debug("[礼品卡支付]结果:" + rtnStr);
-                    Global.log4.Debug("[礼品卡支付]--返回结果:" + MyUtil.SetResultJoson("0", "", _result));
-                    return MyUtil.SetResultJoson("0", "OK", _result);
+                    Global.log4.Debug("[礼品卡支付]--返回结果:" + MyUtil.SetResultJson("0", "", _result));
+                    return MyUtil.SetResultJson("0", "OK", _result);
                 }
             }
             catch (Exception err)

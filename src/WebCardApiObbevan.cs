@@ -29,7 +29,7 @@ namespace ZenriVel
             JObject jResult = JObject.Parse(sResult);
             jarrResult.Add(jResult);
 
-            return MyUtil.SetResultJoson("0", "", jarrResult);        
+            return MyUtil.SetResultJson("0", "", jarrResult);        
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace ZenriVel
             JObject jResult = JObject.Parse(sResult);
             jarrResult.Add(jResult);
 
-            return MyUtil.SetResultJoson("0", "", jarrResult);
+            return MyUtil.SetResultJson("0", "", jarrResult);
         }
 
 
@@ -92,7 +92,7 @@ namespace ZenriVel
             JObject jResult = JObject.Parse(sResult);
             jarrResult.Add(jResult);
 
-            return MyUtil.SetResultJoson("0", "", jarrResult);
+            return MyUtil.SetResultJson("0", "", jarrResult);
         
         }
 
@@ -114,7 +114,7 @@ namespace ZenriVel
             JObject jResult = JObject.Parse(sResult);
             jarrResult.Add(jResult);
 
-            return MyUtil.SetResultJoson("0", "", jarrResult);
+            return MyUtil.SetResultJson("0", "", jarrResult);
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace ZenriVel
                 JObject jResult = JObject.Parse(strRes);
                 jarrResult.Add(jResult);
 
-                return MyUtil.SetResultJoson("0", "", jarrResult);
+                return MyUtil.SetResultJson("0", "", jarrResult);
             }
             catch (Exception er)
             {
@@ -358,7 +358,7 @@ namespace ZenriVel
                 JObject jResult = JObject.Parse(strRes);
                 jarrResult.Add(jResult);
 
-                return MyUtil.SetResultJoson("0", "", jarrResult);
+                return MyUtil.SetResultJson("0", "", jarrResult);
             }
             catch (Exception er)
             {
@@ -389,7 +389,7 @@ namespace ZenriVel
                 JObject jResult = JObject.Parse(sRes);
                 jarrResult.Add(jResult);
 
-                return MyUtil.SetResultJoson("0", "", jarrResult);
+                return MyUtil.SetResultJson("0", "", jarrResult);
             }
             catch (Exception er)
             {
@@ -421,7 +421,7 @@ namespace ZenriVel
                 JObject jResult = JObject.Parse(sRes);
                 jarrResult.Add(jResult);
 
-                return MyUtil.SetResultJoson("0", "", jarrResult);
+                return MyUtil.SetResultJson("0", "", jarrResult);
             }
             catch (Exception er)
             {
@@ -452,7 +452,7 @@ namespace ZenriVel
                 Global.log4.Debug("[查询券信息]调用返回结果:" + MyUtil.UnicodeToGB(sRes));
                 // Unlike the other queries, the raw result string is passed straight through
                 // instead of being parsed into a JObject and wrapped in a JArray.
-                return MyUtil.SetResultJoson("0", "", sRes);
+                return MyUtil.SetResultJson("0", "", sRes);
             }
             catch (Exception er)
             {
@@ -559,7 +559,7 @@ namespace ZenriVel
                 JObject jResult = JObject.Parse(strRes);
                 jarrResult.Add(jResult);
 
-                return MyUtil.SetResultJoson("0", "", jarrResult);
+                return MyUtil.SetResultJson("0", "", jarrResult);
             }
             catch (Exception er)
             {
@@ -704,7 +704,7 @@ namespace ZenriVel
                 JObject jResult = JObject.Parse(strRes);
                 jarrResult.Add(jResult);
 
-                return MyUtil.SetResultJoson("0", "", jarrResult);
+                return MyUtil.SetResultJson("0", "", jarrResult);
             }
             catch (Exception er)
             {
@@ -729,7 +729,7 @@ namespace ZenriVel
             Global.log4.Info("[会员操作记录]结果:" + sResult);
             db.Dispose();
             
-            // The raw database result is returned without the SetResultJoson envelope that the
+            // The raw database result is returned without the SetResultJson envelope that the
             // other methods add.
             return sResult;
 
