@@ -1,10 +1,6 @@
 using System;
 using System.Web;
 using System.Web.Services;
-using Newtonsoft.Json;
-using LitJson;
-using System.IO;
-using System.Text;
 
 namespace ZenriVel
 {

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Web;
-using System.Data;
 using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
